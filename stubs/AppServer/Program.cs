@@ -124,33 +124,35 @@ namespace AppServer
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
     public partial class Service : IMessageDispatcher
     {
+        /// <summary>Calls the operation named by the action; an exception goes back as a SOAP fault.</summary>
         public Message Dispatch(Message request)
         {
             string action = request.Headers.Action;
-            MethodInfo method = typeof(IKNmCobonWCF).GetMethod(action.Substring(action.LastIndexOf('/') + 1));
-            ParameterInfo[] parameters = method.GetParameters();
-            object[] args = new object[parameters.Length];
-
-            XmlDictionaryReader reader = request.GetReaderAtBodyContents();
-            reader.ReadStartElement(method.Name, Program.Namespace);
-            while (reader.MoveToContent() == XmlNodeType.Element)
-            {
-                int i = Array.FindIndex(parameters, p => p.Name == reader.LocalName);
-                args[i] = Program.Serializer(parameters[i].ParameterType, parameters[i].Name).ReadObject(reader);
-            }
-
-            if (user == null && method.Name != "ProgramLogin")
-                throw new FaultException("Sesion no iniciada");
-            object result;
             try
             {
-                result = method.Invoke(this, args);
+                MethodInfo method = typeof(IKNmCobonWCF).GetMethod(action.Substring(action.LastIndexOf('/') + 1));
+                ParameterInfo[] parameters = method.GetParameters();
+                object[] args = new object[parameters.Length];
+
+                XmlDictionaryReader reader = request.GetReaderAtBodyContents();
+                reader.ReadStartElement(method.Name, Program.Namespace);
+                while (reader.MoveToContent() == XmlNodeType.Element)
+                {
+                    int i = Array.FindIndex(parameters, p => p.Name == reader.LocalName);
+                    args[i] = Program.Serializer(parameters[i].ParameterType, parameters[i].Name).ReadObject(reader);
+                }
+
+                if (user == null && method.Name != "ProgramLogin")
+                    throw new InvalidOperationException("Sesion no iniciada");
+                object result = method.Invoke(this, args);
+                return Message.CreateMessage(request.Version, action + "Response", new Reply(method, result, args));
             }
-            catch (TargetInvocationException ex)
+            catch (Exception ex)
             {
-                throw new FaultException(ex.InnerException.Message);
+                string reason = (ex is TargetInvocationException ? ex.InnerException : ex).Message;
+                MessageFault fault = MessageFault.CreateFault(FaultCode.CreateSenderFaultCode("Fault", Program.Namespace), reason);
+                return Message.CreateMessage(request.Version, fault, "http://www.w3.org/2005/08/addressing/soap/fault");
             }
-            return Message.CreateMessage(request.Version, action + "Response", new Reply(method, result, args));
         }
     }
 }
