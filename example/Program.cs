@@ -5,7 +5,7 @@ using KNmCobonBD;
 KNmCobon cobon = new KNmCobon();
 cobon.Set_Appserver(args[0], args[1]);
 
-int login = cobon.ProgramLogin(new object[] { args[2], args[3] }, out object loginOut, out string error);
+int login = cobon.ProgramLogin(new object[] { args[2], args[3] }, out _, out string error);
 Console.WriteLine("ProgramLogin: " + login + " " + error);
 
 if (login == 0)
