@@ -45,15 +45,15 @@ namespace KNmCobonBD
         { }
         /// <summary>
         /// Rebuilds the channel from the stored connection values and replays the latest login. A
-        /// result of 1 from ProgramLogin counts as a login failure here. ProgramLogin returns 0 on
-        /// a communication error or timeout, so a failed reconnect is not caught here, and the
-        /// retried call that follows throws outside any handler.
+        /// result of 1 from ProgramLogin counts as a login failure here, and so does a
+        /// communication error or timeout, which ProgramLogin reports as 0 with p_data_out set to
+        /// 0; either way the caller gets a COMException with the error text and no retry is made.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
 
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw new COMException(g_Txterror);
             }
@@ -62,8 +62,11 @@ namespace KNmCobonBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // A new channel replaces the old one without closing it, so a faulted channel is
-            // simply dropped.
+            // The old channel is closed, or aborted when it can't be closed (a faulted channel
+            // or a server that is gone), before a new one replaces it.
+            if (com != null)
+                try { ((IClientChannel)com).Close(); }
+                catch (Exception) { ((IClientChannel)com).Abort(); }
             com = new ServiceWrapper<IKNmCobonWCF>(valueA, valueB).Channel;
         }
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -338,8 +341,7 @@ namespace KNmCobonBD
             catch (CommunicationException ex)
             {
                 // Connection failures are reported as a return value of 0 with the error text, not
-                // as an exception. InicializaServer only treats 1 as a failure, so it does not
-                // notice these.
+                // as an exception. InicializaServer tells them from a login by p_data_out being 0.
                 p_data_out = 0;
                 p_txtError = ex.Message ;
 
