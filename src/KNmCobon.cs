@@ -32,8 +32,8 @@ namespace KNmCobonBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// User-facing text put after the exception type name when a timeout or lost connection is
@@ -51,7 +51,7 @@ namespace KNmCobonBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
@@ -60,8 +60,8 @@ namespace KNmCobonBD
         }
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             // The old channel is closed, or aborted when it can't be closed (a faulted channel
             // or a server that is gone), before a new one replaces it.
             if (com != null)
