@@ -126,7 +126,7 @@ namespace KNmCobonBD
             // such as a single string, is wrapped into a one-element array because the contract
             // requires object[].
             if (Params is object[]  && !(Params is DBNull))
-                _Params = ((object[])Params);
+                _Params = (object[])Params;
             else
             {
                 _Params = new object[1];
@@ -179,7 +179,7 @@ namespace KNmCobonBD
             // InvalidCastException here, before the try block, so it is not wrapped in a
             // COMException.
             if (!(Data is DBNull))
-                _Params = ((object[])Data);
+                _Params = (object[])Data;
             else
             {
                 _Params = new object[1];
@@ -324,11 +324,9 @@ namespace KNmCobonBD
                 // even one that later failed.
                 g_data_in = p_data_in;
 
-                object[] _p_data_in = (object[])p_data_in;
-
                 object[] p_out;
 
-                int result = com.ProgramLogin(_p_data_in,out p_out, out p_txtError);
+                int result = com.ProgramLogin((object[])p_data_in,out p_out, out p_txtError);
 
                 p_data_out = p_out;
 
@@ -362,7 +360,7 @@ namespace KNmCobonBD
 
         public Int32 Generic(object pDataIN, out object pDataOUT)
         {
-            object[] _p_data_in; ;
+            object[] _p_data_in;
             // DBNull becomes a one-element array holding an empty string. Any other non-array
             // value throws an InvalidCastException outside the try block.
             if (pDataIN is DBNull)
@@ -457,10 +455,9 @@ namespace KNmCobonBD
             {
                 // Casts are inside the try block, so a non-array argument reaches the caller as a
                 // COMException carrying the type name.
-                object[] _pArrPrograma = (object[])pArrPrograma;
                 object[] _pDataOUT;
 
-                com.BuscarPathProgramaArreglo(_pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out _pDataOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out _pDataOUT);
 
                 pDataOUT = _pDataOUT;
             }
@@ -485,11 +482,7 @@ namespace KNmCobonBD
         {
             try
             {
-                object[] _p_data_in = (object[])pDataIN;
-
-                int result = com.GenerarRMT(_p_data_in);
-
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -512,9 +505,7 @@ namespace KNmCobonBD
         {
             try
             {
-                object[] _p_data_in = (object[])pDataIN;
-
-                com.AsignaEmpresa(_p_data_in);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -537,11 +528,9 @@ namespace KNmCobonBD
         {
             try
             {
-                object[] _p_data_in = (object[])pDataIN;
-
                 object[] p_out;
 
-                int result = com.EjecutarSQL(_p_data_in, out p_out, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out p_out, out pStError);
 
                 pDataOUT = p_out;
 
@@ -553,15 +542,11 @@ namespace KNmCobonBD
             }
             catch (CommunicationException)
             {
-                // The retry casts again because the cast inside the try block is out of scope
-                // here.
                 InicializaServer();
-
-                object[] _p_data_in = (object[])pDataIN;
 
                 object[] p_out;
 
-                int result = com.EjecutarSQL(_p_data_in, out p_out, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out p_out, out pStError);
 
                 pDataOUT = p_out;
 
@@ -571,11 +556,9 @@ namespace KNmCobonBD
             {
                 InicializaServer();
 
-                object[] _p_data_in = (object[])pDataIN;
-
                 object[] p_out;
 
-                int result = com.EjecutarSQL(_p_data_in, out p_out, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out p_out, out pStError);
 
                 pDataOUT = p_out;
 
@@ -591,11 +574,9 @@ namespace KNmCobonBD
         {
             try
             {
-                object[] _pDataIN = (object[])pDataIn;
-
                 object[] p_out;
 
-                int result = com.Procesar(_pDataIN, out p_out, out pStError);
+                int result = com.Procesar((object[])pDataIn, out p_out, out pStError);
 
                 pDataOut = p_out;
 
@@ -631,11 +612,9 @@ namespace KNmCobonBD
         {
             try
             {
-                object[] _pDataIN = (object[])pDataIn;
-
                 object[] p_out;
 
-                Int32 result = com.Progreso(_pDataIN, out p_out, out pStError);
+                Int32 result = com.Progreso((object[])pDataIn, out p_out, out pStError);
 
                 pDataOut = p_out;
 
@@ -650,11 +629,9 @@ namespace KNmCobonBD
                 // Progreso reconnects and retries once on both a lost connection and a timeout.
                 InicializaServer();
 
-                object[] _pDataIN = (object[])pDataIn;
-
                 object[] p_out;
 
-                int result = com.Progreso(_pDataIN, out p_out, out pStError);
+                int result = com.Progreso((object[])pDataIn, out p_out, out pStError);
 
                 pDataOut = p_out;
 
@@ -664,11 +641,9 @@ namespace KNmCobonBD
             {
                 InicializaServer();
 
-                object[] _pDataIN = (object[])pDataIn;
-
                 object[] p_out;
 
-                int result = com.Progreso(_pDataIN, out p_out, out pStError);
+                int result = com.Progreso((object[])pDataIn, out p_out, out pStError);
 
                 pDataOut = p_out;
 
